@@ -82,16 +82,16 @@ namespace MgScaleConnector
                             switch (deviceType)
                             {
                                 case DeviceTypes.Scale:
-                                    Scale = new ScaleItem((Scale)device) { IsPresent = true, IsOpen = true };
+                                    Scale = new ScaleItem((Scale)device) { Name = deviceName, IsPresent = true, IsOpen = true };
                                     return "Ok";
                                 case DeviceTypes.CashDrawer:
-                                    CashDrawer = new CashDrawerItem((CashDrawer)device) { IsPresent = true, IsOpen = true };
+                                    CashDrawer = new CashDrawerItem((CashDrawer)device) { Name = deviceName, IsPresent = true, IsOpen = true };
                                     return "Ok";
                                 case DeviceTypes.Printer1:
-                                    Printer1 = new PrinterItem((PosPrinter)device) { IsPresent = true, IsOpen = true };
+                                    Printer1 = new PrinterItem((PosPrinter)device) { Name = deviceName, IsPresent = true, IsOpen = true };
                                     return "Ok";
                                 case DeviceTypes.Printer2:
-                                    Printer2 = new PrinterItem((PosPrinter)device) { IsPresent = true, IsOpen = true };
+                                    Printer2 = new PrinterItem((PosPrinter)device) { Name = deviceName, IsPresent = true, IsOpen = true };
                                     return "Ok";
                             }
                         }
