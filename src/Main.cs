@@ -125,6 +125,7 @@ namespace MgScaleConnector
             StartServer();
 
             _showed = true;
+            if (_windowState == FormWindowState.Normal) Show();
         }
 
         private void Form1_Resize(object sender, EventArgs e)
