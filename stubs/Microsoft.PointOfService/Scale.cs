@@ -31,13 +31,13 @@ namespace Microsoft.PointOfService
         public decimal ReadWeight(int timeout)
         {
             var waited = 0;
-            while (ScaleLiveWeight <= 0)
+            decimal weight;
+            while ((weight = ScaleLiveWeight) <= 0)
             {
                 if (waited >= timeout) throw new PosControlException("No weight within " + timeout + " ms", ErrorCode.Timeout);
                 Thread.Sleep(50);
                 waited += 50;
             }
-            var weight = ScaleLiveWeight;
             SalesPrice = UnitPrice * weight;
             return weight;
         }
