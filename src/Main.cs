@@ -78,6 +78,7 @@ namespace MgScaleConnector
             {
                 lstMessage.Invoke((MethodInvoker)(() =>
                 {
+                    _startError = 0;
                     lstMessage.Items.Add(DateTime.Now.ToString("g") + " Reçu => " + message);
                     lstMessage.SetSelected(lstMessage.Items.Count - 1, true);
 
@@ -152,7 +153,7 @@ namespace MgScaleConnector
             }
             finally
             {
-                Application.Exit();
+                if (!e.Cancel && e.CloseReason != CloseReason.ApplicationExitCall) Application.Exit();
             }
         }
 
@@ -170,7 +171,6 @@ namespace MgScaleConnector
                     lstMessage.Items.Add(DateTime.Now.ToString("g") + " Info => Le serveur démarre sur le port " + _port.ToString());
                     lstMessage.SetSelected(lstMessage.Items.Count - 1, true);
                 }));
-                _startError = 0;
             }
             catch (Exception ex)
             {

@@ -16,25 +16,27 @@ namespace MgScaleConnector.Tests
         private readonly int _port;
         private TcpClient _client;
 
-        public Connector()
+        public Connector(string arguments = "", TcpListener taken = null)
         {
             Directory.CreateDirectory(Folder);
             Write("devices.txt", "Scale;DIBAL SCALE;scale\nCashDrawer;DRAWER;drawer\nPosPrinter;PRINTER1;paper1\nPosPrinter;PRINTER2;paper2\n");
             Write("scale", "0");
             Write("drawer", "closed");
-            var listener = new TcpListener(IPAddress.Loopback, 0);
+            var listener = taken ?? new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             _port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            if (taken == null) listener.Stop();
             var baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
             var configuration = new DirectoryInfo(baseDirectory).Parent.Name;
             var exe = Path.GetFullPath(Path.Combine(baseDirectory, "../../../../../src/bin", configuration, "net48/MgScaleConnector.exe"));
-            var start = new ProcessStartInfo("mono", "\"" + exe + "\" " + _port) { UseShellExecute = false };
+            var start = new ProcessStartInfo("mono", "\"" + exe + "\" " + _port + arguments) { UseShellExecute = false };
             start.EnvironmentVariables["POS_DEVICES"] = Path.Combine(Folder, "devices.txt");
             start.EnvironmentVariables["LANG"] = "C";
             _process = Process.Start(start);
-            Connect();
+            if (taken == null) Connect();
         }
+
+        public Process Process => _process;
 
         public void Connect()
         {
