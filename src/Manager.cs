@@ -46,11 +46,11 @@ namespace MgScaleConnector
 
                 var devices = posExplorer.GetDevices((DeviceCompatibilities)Enum.Parse(typeof(DeviceCompatibilities), "OposAndCompatibilityLevel1", false));
 
-                foreach (DeviceInfo device1 in devices)
+                foreach (DeviceInfo deviceInfo in devices)
                 {
-                    if (device1.HardwarePath != null)
+                    if (deviceInfo.HardwarePath != null)
                     {
-                        var name = device1.ServiceObjectName.ToString();
+                        var name = deviceInfo.ServiceObjectName.ToString();
                         if (name.ToUpper(new System.Globalization.CultureInfo("ES")) == deviceName.ToUpper())
                         {
                             OnStateMessage.Invoke("Device " + name + " trouvé");
@@ -75,7 +75,7 @@ namespace MgScaleConnector
                                 return "Ok";
                             }
 
-                            device = (PosCommon)posExplorer.CreateInstance(device1);
+                            device = (PosCommon)posExplorer.CreateInstance(deviceInfo);
 
                             device.Open();
 
