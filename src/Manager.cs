@@ -44,13 +44,13 @@ namespace MgScaleConnector
             {
                 var posExplorer = new PosExplorer();
 
-                var devices = posExplorer.GetDevices((DeviceCompatibilities)Enum.Parse(typeof(DeviceCompatibilities), "OposAndCompatibilityLevel1", false));
+                var devices = posExplorer.GetDevices(DeviceCompatibilities.OposAndCompatibilityLevel1);
 
                 foreach (DeviceInfo deviceInfo in devices)
                 {
                     if (deviceInfo.HardwarePath != null)
                     {
-                        var name = deviceInfo.ServiceObjectName.ToString();
+                        var name = deviceInfo.ServiceObjectName;
                         if (name.ToUpper(new System.Globalization.CultureInfo("ES")) == deviceName.ToUpper())
                         {
                             OnStateMessage.Invoke("Device " + name + " trouvé");
