@@ -38,10 +38,10 @@ namespace MgScaleConnector
                     _windowState = FormWindowState.Normal;
                 }
 
-                int x;
-                if (int.TryParse(argument, out x))
+                int port;
+                if (int.TryParse(argument, out port))
                 {
-                    _port = x;
+                    _port = port;
                 }
             }
             #endregion
