@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Threading;
@@ -88,8 +87,8 @@ namespace MgScaleConnector
                     lstMessage.SetSelected(lstMessage.Items.Count - 1, true);
 
                     var bytes = Encoding.UTF8.GetBytes(response);
-                    ((NetworkStream)stream).Write(bytes, 0, bytes.Length);
-                    ((NetworkStream)stream).Flush();
+                    stream.Write(bytes, 0, bytes.Length);
+                    stream.Flush();
                 }));
             };
 
@@ -418,7 +417,7 @@ namespace MgScaleConnector
 
                         result = _manager.Printer1.DirectIo(Convert.ToInt32(arg2), Convert.ToInt32(arg3), ref directIoData1, ref directIoData2);
 
-                        return Response(result.ToString() + "#" + directIoData1 + "#" + directIoData2);
+                        return Response(result + "#" + directIoData1 + "#" + directIoData2);
 
                     case "printer1.multiio":
                         for (var i = 2; i < parameters.Length; i++)
@@ -486,7 +485,7 @@ namespace MgScaleConnector
                         result = _manager.Printer2.DirectIo(Convert.ToInt32(arg2), Convert.ToInt32(arg3), ref directIoData1,
                             ref directIoData2);
 
-                        return Response(result.ToString() + "#" + directIoData1 + "#" + directIoData2);
+                        return Response(result + "#" + directIoData1 + "#" + directIoData2);
 
                     case "printer2.multiio":
                         for (var i = 2; i < parameters.Length; i++)
